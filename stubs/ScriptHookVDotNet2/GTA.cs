@@ -159,7 +159,11 @@ namespace GTA
         public bool Exists() => true;
         public Vector3 RightVector => new Vector3((float)System.Math.Cos(Heading * System.Math.PI / 180), (float)System.Math.Sin(Heading * System.Math.PI / 180), 0);
         public Vector3 UpVector => new Vector3(0, 0, 1);
-        public Vector3 GetOffsetInWorldCoords(Vector3 offset) => Position + RightVector * offset.X + new Vector3(-RightVector.Y, RightVector.X, 0) * offset.Y + UpVector * offset.Z;
+        public Vector3 GetOffsetInWorldCoords(Vector3 offset)
+        {
+            Vector3 right = RightVector;
+            return Position + right * offset.X + new Vector3(-right.Y, right.X, 0) * offset.Y + UpVector * offset.Z;
+        }
         public Vector3 GetOffsetFromWorldCoords(Vector3 world)
         {
             Vector3 right = RightVector, d = world + Position * -1;
