@@ -144,12 +144,11 @@ namespace EjectPassenger
                             //waits until the passenger has cleared the vehicle's dimensions or the wait loop runs out
                             for (int k = 0;k < 2000;k++)
                             {
-                                Vector3 offset = passenger.GetOffsetFromWorldCoords(vehicle.Position);
+                                Vector3 offset = vehicle.GetOffsetFromWorldCoords(passenger.Position);
                                 // Passes once the passenger is farther from the vehicle centre
-                                // than its model extent: along Y for sideways mode, along Z for up
-                                // mode. A passenger still inside keeps collision off for up to
-                                // 2000 waits.
-                                if( mode && offset.Y > dims.Y || !mode && offset.Z > dims.Z )
+                                // than its model extent, along the push: X for sideways, Z for up.
+                                // A passenger still inside keeps collision off for up to 2000 waits.
+                                if( mode && !vehicle.Model.IsBike ? offset.X > dims.X : offset.Z > dims.Z )
                                 {
                                     break;
                                 }
@@ -199,7 +198,7 @@ namespace EjectPassenger
                     {
                         timeSwitchKeyHeld = 0;
                         // Set here so the key release that ends this hold does not also trigger an
-                        // eject; onKeyUp clears it instead of ejecting.
+                        // eject; onKeyUp clears it on that release instead of ejecting.
                         dontRegisterEject = true;
                         mode = !mode;
                         string mode_str = (mode ? "sideways" : "up");
@@ -215,7 +214,11 @@ namespace EjectPassenger
             }
         }
         private void onKeyUp(object sender, KeyEventArgs e){
-            if (e.KeyCode == pressKey)
+            if (dontRegisterEject && e.KeyCode == switchModeKey)
+            {
+                dontRegisterEject = false;
+            }
+            else if (e.KeyCode == pressKey)
             {
                 // Keys.None means no modifier key is required.
                 if (holdKey == Keys.None || Game.IsKeyPressed(holdKey))

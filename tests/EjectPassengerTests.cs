@@ -74,6 +74,10 @@ public class EjectPassengerTests
         Assert.Contains("EJECT_DIRECTION_MODE=sideways", File.ReadAllText(Path.ChangeExtension(Dll, ".ini")));
         Host.Press(Keys.PageDown);
         Assert.Equal(0, Host.Passenger.Force.Z);
+        Start("SWITCH_EJECT_DIRECTION_MODE_KEY=F6");
+        Host.Hold(Keys.F6, 1500);
+        Host.Press(Keys.PageDown);
+        Assert.False(Host.Passenger.IsInVehicle());
     }
 
     [Fact]
