@@ -54,9 +54,9 @@ namespace EjectPassenger
 
             holdKey = Settings.GetValue(INI_SETTINGS_SECTION_STRING, INI_HOLD_KEY_STRING, Keys.None);
 
-            pressKey = Settings.GetValue(INI_SETTINGS_SECTION_STRING, INI_PRESS_KEY_STRING, Keys.Next);
+            pressKey = Settings.GetValue(INI_SETTINGS_SECTION_STRING, INI_PRESS_KEY_STRING, Keys.PageDown);
 
-            switchModeKey = Settings.GetValue(INI_SETTINGS_SECTION_STRING, INI_SWITCH_MODE_KEY, Keys.Next);
+            switchModeKey = Settings.GetValue(INI_SETTINGS_SECTION_STRING, INI_SWITCH_MODE_KEY, Keys.PageDown);
 
             useController = Settings.GetValue(INI_SETTINGS_SECTION_STRING, INI_USE_CONTROLLER, true);
 
