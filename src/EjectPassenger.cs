@@ -44,7 +44,7 @@ namespace EjectPassenger
                 UI.ShowSubtitle( "INI file does not exist. Using default values (PageDown to eject).", 5000 );
             } 
 
-            force = Settings.GetValue<float>( INI_SETTINGS_SECTION_STRING, INI_FORCE_STRING, (float) 150.00);
+            force = Settings.GetValue<float>( INI_SETTINGS_SECTION_STRING, INI_FORCE_STRING, 150f);
 
             // mode is true for sideways: any value other than "up", compared case-insensitively,
             // selects sideways.
