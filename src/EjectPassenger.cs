@@ -75,7 +75,7 @@ namespace EjectPassenger
             OutputArgument dimmin = new OutputArgument(),
                             dimmax = new OutputArgument();
 
-            Function.Call(Hash.GET_MODEL_DIMENSIONS, new InputArgument[] { (uint)hash, dimmin, dimmax });
+            Function.Call(Hash.GET_MODEL_DIMENSIONS, (uint)hash, dimmin, dimmax);
 
             return dimmax.GetResult<Vector3>();
         }
