@@ -111,9 +111,7 @@ namespace EjectPassenger
                             // Places the passenger relative to the model's max extent: with dims.X
                             // = 1.5 and dims.Y = 3.25 the offset is (1, 1, -1) from the vehicle
                             // origin.
-                            Vector3 PassengerWorldPosition = vehicle.GetOffsetInWorldCoords(new Vector3(dims.X/1.5f, dims.Y/3.25f, -1f));
-
-                            passenger.Position = PassengerWorldPosition;
+                            passenger.Position = vehicle.GetOffsetInWorldCoords(new Vector3(dims.X/1.5f, dims.Y/3.25f, -1f));
 
                             this.player.Play();
                             passenger.FreezePosition = false;
