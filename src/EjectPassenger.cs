@@ -34,7 +34,7 @@ namespace EjectPassenger
         bool dontRegisterEject = false;
         bool controllerButtonJustPressed = false;
 
-        SoundPlayer player = new SoundPlayer( Properties.Resources.Woosh );
+        SoundPlayer soundPlayer = new SoundPlayer( Properties.Resources.Woosh );
         public EjectPassenger()
         {
             // The settings file shares the script's name with an .ini extension; when absent, the
@@ -63,7 +63,7 @@ namespace EjectPassenger
             // The controller button is stored as the integer value of a GTA.Control.
             controllerButton = Settings.GetValue(INI_SETTINGS_SECTION_STRING, INI_CONTROLLER_BUTTON, (int)GTA.Control.VehicleDuck);
 
-            player.Load();
+            soundPlayer.Load();
 
             KeyUp += onKeyUp; 
             Interval = 100;
@@ -113,7 +113,7 @@ namespace EjectPassenger
                             // origin.
                             passenger.Position = vehicle.GetOffsetInWorldCoords(new Vector3(dims.X/1.5f, dims.Y/3.25f, -1f));
 
-                            this.player.Play();
+                            soundPlayer.Play();
                             passenger.FreezePosition = false;
 
                             passenger.Euphoria.HighFall.Start(3500);
